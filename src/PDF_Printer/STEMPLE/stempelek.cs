@@ -169,8 +169,6 @@ namespace PDF_Printer.STEMPLE
                 add(s);
             else
             {
-                // centerY, addOutline and stroke are not copied here, so an update keeps the
-                // stored values of those three.
                 int i = s.ID;
                 elementy[i].ID = s.ID;
                 elementy[i].typ = s.typ;
@@ -178,6 +176,9 @@ namespace PDF_Printer.STEMPLE
                 elementy[i].x = s.x;
                 elementy[i].y = s.y;
                 elementy[i].centerX = s.centerX;
+                elementy[i].centerY = s.centerY;
+                elementy[i].addOutline = s.addOutline;
+                elementy[i].stroke = s.stroke;
                 elementy[i]._foreColor = s._foreColor;
                 elementy[i]._outlineColor = s._outlineColor;
                 elementy[i]._font = s._font;
@@ -400,7 +401,7 @@ namespace PDF_Printer.STEMPLE
                         // looked up in the program's STEMPLE folder.
                         string f = s.text;
                         if(!File.Exists(f))
-                            f = PROCKI.exePathB + @"STEMPLE\" + Path.GetFileName( s.text );
+                            f = PROCKI.exePathB + "STEMPLE" + Path.DirectorySeparatorChar + Path.GetFileName( s.text );
                         if(File.Exists(f))
                         {
                             background = (Bitmap)ADMIN.PROCKI.ImageTo32Bit(ADMIN.PROCKI.ImageFromFile(f), System.Drawing.Imaging.PixelFormat.Format32bppArgb,false);
