@@ -133,6 +133,12 @@ public class StampTests
         Assert.True(Count(b, Dark, 60, 20, 140, 80) > 100);
         Assert.Equal(0, Count(b, Dark, 0, 0, 60, 20));
         Assert.True(Count(b, Red, 0, 0, 60, 40) > 20);
+
+        STEMPEL textOnly = new STEMPEL();
+        textOnly.add(new stempelek(-1, elType.TEKST, "HH") { _font = "Arial:30:1", x = 10, y = 10 });
+        b = Render(textOnly);
+        Assert.Equal(new Size(300, 300), b.Size);
+        Assert.True(Count(b, Dark, 10, 10, 80, 60) > 100);
     }
 
     [Fact]

@@ -337,6 +337,7 @@ namespace PDF_Printer.STEMPLE
                         s._font = "Arial:12:0";
                     Font f = s.getFont();
                     Color fc = s.getForeColor();
+                    SolidBrush br = new SolidBrush(fc);
                     Color oc = s.getOutlineColor();
                     int sx1 = s.x;
                     int sy1 = s.y;
@@ -354,7 +355,7 @@ namespace PDF_Printer.STEMPLE
 
                     if (!s.addOutline)
                     { 
-                        g.DrawString(s.text, f , new SolidBrush(fc), sx1, sy1);
+                        g.DrawString(s.text, f , br, sx1, sy1);
                     }
                     else
                     {
@@ -367,8 +368,12 @@ namespace PDF_Printer.STEMPLE
                         // The outline is stroked before filling, so the fill covers the inner half
                         // of the pen and only the outer part stays visible.
                         g.DrawPath(penObrys, gp);
-                        g.FillPath(new SolidBrush(fc), gp);
+                        g.FillPath(br, gp);
+                        penObrys.Dispose();
+                        gp.Dispose();
                     }
+                    br.Dispose();
+                    f.Dispose();
                 }
             }
 
@@ -383,7 +388,7 @@ namespace PDF_Printer.STEMPLE
         {
             try
             {
-                if (stempel != null && stempel.elementy != null && stempel.elementy.Count > 0)
+                if (stempel != null && stempel.elementy != null && stempel.elementy.Count > 0 && stempel.elementy[0].typ == elType.TLO)
                 {
                     stempelek s = stempel.elementy[0];
                     // On a background element centerX marks a plain colour fill; x and y then hold
@@ -392,7 +397,9 @@ namespace PDF_Printer.STEMPLE
                     {
                         background = new Bitmap(s.x, s.y);
                         Graphics g = Graphics.FromImage(background);
-                        g.FillRectangle(new SolidBrush(s.getForeColor()), 0, 0, background.Width, background.Height);
+                        SolidBrush br = new SolidBrush(s.getForeColor());
+                        g.FillRectangle(br, 0, 0, background.Width, background.Height);
+                        br.Dispose();
                         g.Dispose();
                     }
                     else
@@ -417,11 +424,23 @@ namespace PDF_Printer.STEMPLE
                             background = new Bitmap(s.x, s.y);
                             
                             Graphics g = Graphics.FromImage(background);
-                            g.FillRectangle(new SolidBrush(Color.FromArgb(200,255,255,255)), 0, 0, background.Width, background.Height);
+                            SolidBrush br = new SolidBrush(Color.FromArgb(200,255,255,255));
+                            g.FillRectangle(br, 0, 0, background.Width, background.Height);
+                            br.Dispose();
                             g.Dispose();
                         }
                         
                     }
+                }
+                else
+                {
+                    // A stamp with no background element gets a 300 by 300 semi-transparent white one.
+                    background = new Bitmap(300, 300);
+                    Graphics g = Graphics.FromImage(background);
+                    SolidBrush br = new SolidBrush(Color.FromArgb(200, 255, 255, 255));
+                    g.FillRectangle(br, 0, 0, background.Width, background.Height);
+                    br.Dispose();
+                    g.Dispose();
                 }
             }
             catch (Exception ex)
