@@ -63,8 +63,7 @@ namespace PDF_Printer.STEMPLE
                 {
                     // float.Parse uses the current culture, so a size like "12.5" written under
                     // one culture may not parse under another.
-                    Font f2 = new Font(sa[0], float.Parse(sa[1]), (FontStyle)fs);
-                    return f2;
+                    return new Font(sa[0], float.Parse(sa[1]), (FontStyle)fs);
                 }
                 else
                 {
@@ -411,7 +410,7 @@ namespace PDF_Printer.STEMPLE
                             f = PROCKI.exePathB + "STEMPLE" + Path.DirectorySeparatorChar + Path.GetFileName( s.text );
                         if(File.Exists(f))
                         {
-                            background = (Bitmap)ADMIN.PROCKI.ImageTo32Bit(ADMIN.PROCKI.ImageFromFile(f), System.Drawing.Imaging.PixelFormat.Format32bppArgb,false);
+                            background = ADMIN.PROCKI.ImageTo32Bit(ADMIN.PROCKI.ImageFromFile(f), System.Drawing.Imaging.PixelFormat.Format32bppArgb,false);
                         }
                         else 
                         {
