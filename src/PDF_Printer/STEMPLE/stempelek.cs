@@ -86,25 +86,21 @@ namespace PDF_Printer.STEMPLE
             ID = -1;
             typ = elType.TEKST;
             // utworzymy obiekt
-            return;
         }
         public stempelek(elType TYP)
         {
             typ = TYP;
-            return;
         }
         public stempelek(int ID,elType TYP)
         {
             typ = TYP;
             this.ID = ID;
-            return;
         }
         public stempelek(int ID, elType TYP, string text)
         {
             typ = TYP;
             this.ID = ID;
             this.text = text;
-            return;
         }
 
         public override string ToString()
