@@ -334,8 +334,8 @@ namespace PDF_Printer.STEMPLE
                     Color fc = s.getForeColor();
                     SolidBrush br = new SolidBrush(fc);
                     Color oc = s.getOutlineColor();
-                    int sx1 = s.x;
-                    int sy1 = s.y;
+                    int x = s.x;
+                    int y = s.y;
 
                     // Centring replaces the stored coordinate on that axis with the value that
                     // centres the measured text on the image.
@@ -343,21 +343,21 @@ namespace PDF_Printer.STEMPLE
                     {
                         SizeF size = g.MeasureString(s.text, f);
                         if (s.centerX)
-                            sx1 = (int)((b.Width - size.Width) / 2);
+                            x = (int)((b.Width - size.Width) / 2);
                         if (s.centerY)
-                            sy1 = (int)((b.Height - size.Height) / 2);
+                            y = (int)((b.Height - size.Height) / 2);
                     }
 
                     if (!s.addOutline)
                     { 
-                        g.DrawString(s.text, f , br, sx1, sy1);
+                        g.DrawString(s.text, f , br, x, y);
                     }
                     else
                     {
                         System.Drawing.Drawing2D.GraphicsPath gp = new System.Drawing.Drawing2D.GraphicsPath();
                         // GraphicsPath takes the em size in device units, so points are scaled by
                         // DPI/72; at 96 DPI a 12pt font becomes 16.
-                        gp.AddString(s.text, f.FontFamily, (int)f.Style, g.DpiY * f.Size / 72, new Point(sx1, sy1), new StringFormat());
+                        gp.AddString(s.text, f.FontFamily, (int)f.Style, g.DpiY * f.Size / 72, new Point(x, y), new StringFormat());
                         Pen penObrys = new Pen(oc, s.stroke);
                         penObrys.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
                         // The outline is stroked before filling, so the fill covers the inner half
